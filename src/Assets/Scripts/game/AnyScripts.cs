@@ -11,7 +11,7 @@ public enum GameState
 }
 public enum AttackTypeEnum
 {
-    Mele,
+    Melee,
     Range,
     AoE
 }
