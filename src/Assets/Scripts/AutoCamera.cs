@@ -46,6 +46,29 @@ public class AutoCamera : MonoBehaviour
 		List<Enemy> enemys=new List<Enemy>();
 		while(true)
 		{
+			if(target!=null)
+			{
+				enemys.Clear();
+				Vector2 center=Vector2.zero;
+				foreach(Enemy e in target.MyGroup)
+				{
+					if(e!=null && e.Alive)
+					{
+						enemys.Add(e);
+						center+=e.rigid.position;
+					}
+				}
+				Center=center/enemys.Count;
+				float dst=0;
+				foreach(Enemy e in enemys)
+				{
+					if(Vector2.Distance(Center,e.rigid.position)>dst)
+					{
+						dst=Vector2.Distance(Center,e.rigid.position);
+					}
+				}
+				MaxDst=Mathf.Clamp(dst,orthographicSize,MaxOrthographic);
+			}
 			yield return null;
 		}
 	}
