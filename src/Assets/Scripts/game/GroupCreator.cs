@@ -288,7 +288,7 @@ public class GroupCreator : MonoBehaviour
 
                 F = Mathf.Clamp(A / 90, 0, 2);
                 F = Random.Range(0, F + 1);
-                if (BossCount >= 3)
+                if (BossCount + F > 3)
                 {
                     F = 0;
                 }
@@ -324,6 +324,7 @@ public class GroupCreator : MonoBehaviour
                 },
                 FindPoint(Radius), Radius);
                 EnemyCount += A + B + C + D + F + G;
+                BossCount += F;
             }
             yield return new WaitForSeconds(15);
         }
