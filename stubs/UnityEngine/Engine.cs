@@ -136,7 +136,7 @@ namespace UnityEngine
     // The host's side, for the start: load the scene, run frames, count the plays of each clip.
     public static class Engine
     {
-        internal class Routine { internal MonoBehaviour owner; internal IEnumerator steps; internal float at; }
+        internal class Routine { internal MonoBehaviour owner; internal IEnumerator steps; internal float at; internal int frame; }
         internal static List<GameObject> objects;
         internal static List<MonoBehaviour> scripts, pending;
         internal static List<CircleCollider2D> colliders;
@@ -174,7 +174,7 @@ namespace UnityEngine
             foreach (Routine r in routines.ToArray())
             {
                 if (r.owner.destroyed || !r.owner.gameObject.activeInHierarchy) routines.Remove(r);
-                else if (Time.time >= r.at) { Starts(); Step(r); }
+                else if (Time.time >= r.at && r.frame < frame) { Starts(); Step(r); }
             }
             foreach (var i in invokes.ToArray())
             {
@@ -252,6 +252,7 @@ namespace UnityEngine
 
         internal static void Step(Routine r)
         {
+            r.frame = frame;
             if (r.steps.MoveNext()) r.at = r.steps.Current is WaitForSeconds w ? Time.time + w.seconds : 0;
             else routines.Remove(r);
         }
