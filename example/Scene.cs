@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityStandardAssets.Utility;
+using Object = UnityEngine.Object;
 
 // The host's part: builds the objects of the game's scene (art and sounds are blank placeholders), loads them on
 // the engine stand-in, runs frames and turns a player's commands into touches, button clicks and keys.
@@ -92,7 +93,7 @@ public class Scene
         return scene;
     }
 
-    static T Art<T>(string name) where T : UnityEngine.Object, new() => new T { name = name };
+    static T Art<T>(string name) where T : Object, new() => new T { name = name };
 
     static GameObject Child(GameObject child, GameObject parent)
     {
@@ -188,22 +189,22 @@ public class Scene
     public string Status()
     {
         GroupCreator gc = Creator;
-        Enemy[] units = UnityEngine.Object.FindObjectsOfType<Enemy>();
+        Enemy[] units = Object.FindObjectsOfType<Enemy>();
         Enemy[] band = units.Where(e => e.Player && e.Alive).ToArray();
         Enemy[] foes = units.Where(e => !e.Player && e.Alive).ToArray();
         GameObject[] panels = { gc.MainMenu, gc.OptionsMenu, gc.PauseButton, gc.HealthButton, gc.ResumeButton };
-        AudioSource music = UnityEngine.Object.FindObjectOfType<SoundManager>().audio;
+        AudioSource music = Object.FindObjectOfType<SoundManager>().audio;
         return string.Join(" ",
             $"frame {Engine.frame} time {Time.time:0.00} {gc.gameState} pause {gc.Pause}",
             $"shown [{string.Join(",", panels.Where(p => p.activeInHierarchy).Select(p => p.name))}]",
             $"score \"{gc.ScoreText.text?.Replace("\r\n", " | ")}\" ig \"{gc.IgScoreText.text}\"",
             $"band {band.Length} enemies {foes.Length} fallen {units.Count(e => !e.Player && !e.Alive)} bosses {foes.Count(e => e.MaxHeatlth > 500)}",
             $"power {band.Sum(e => e.EnemyPower)} center {AutoCamera.Center} camera {Camera.main.transform.position} size {Camera.main.orthographicSize:0.00}",
-            $"cursor {UnityEngine.Object.FindObjectOfType<CursorController>().position}",
+            $"cursor {Object.FindObjectOfType<CursorController>().position}",
             $"bars {units.Count(e => e.healthLine.enabled)} sound {gc.SoundEnable} music {gc.MusicEnable}",
             $"musicclip {(music.clip == null ? "none" : music.clip.name)} playing {music.isPlaying}",
             $"plays [{string.Join(",", Engine.Plays.OrderBy(p => p.Key).Select(p => p.Key + ":" + p.Value))}]",
-            $"fireballs {UnityEngine.Object.FindObjectsOfType<Fireball>().Length} effects {UnityEngine.Object.FindObjectsOfType<TimedObjectDestructor>().Length}",
-            $"trash {UnityEngine.Object.FindObjectsOfType<SpriteRenderer>().Length}");
+            $"fireballs {Object.FindObjectsOfType<Fireball>().Length} effects {Object.FindObjectsOfType<TimedObjectDestructor>().Length}",
+            $"trash {Object.FindObjectsOfType<SpriteRenderer>().Length}");
     }
 }
