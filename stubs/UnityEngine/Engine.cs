@@ -168,9 +168,9 @@ namespace UnityEngine
         public static void Frame()
         {
             Starts();
-            Send("FixedUpdate");
+            Send(scripts, "FixedUpdate");
             Physics2D.Step();
-            Send("Update");
+            Send(scripts, "Update");
             foreach (Routine r in routines.ToArray())
             {
                 if (r.owner.destroyed || !r.owner.gameObject.activeInHierarchy) routines.Remove(r);
@@ -233,14 +233,9 @@ namespace UnityEngine
             }
         }
 
-        static void Send(string message)
+        internal static void Send(IEnumerable<MonoBehaviour> to, string message, object arg = null)
         {
-            foreach (MonoBehaviour m in scripts.ToArray()) { Starts(); if (Live(m) && m.started) Call(m, message); }
-        }
-
-        internal static void Send(GameObject obj, string message, object arg)
-        {
-            foreach (MonoBehaviour m in obj.comps.OfType<MonoBehaviour>().ToArray()) { Starts(); if (Live(m) && m.started) Call(m, message, arg); }
+            foreach (MonoBehaviour m in to.ToArray()) { Starts(); if (Live(m) && m.started) Call(m, message, arg); }
         }
 
         static void Call(MonoBehaviour m, string message, object arg = null)

@@ -51,8 +51,8 @@ namespace UnityEngine
                     Vector2 pa = a.transform.position, pb = b.transform.position;
                     if (Vector2.Distance(pa, pb) >= a.radius + b.radius || !Dynamic(a) && !Dynamic(b)) continue;
                     ContactPoint2D[] contacts = { new ContactPoint2D { point = pa + (pb - pa) * (a.radius / (a.radius + b.radius)) } };
-                    Engine.Send(a.gameObject, "OnCollisionStay2D", new Collision2D { transform = b.transform, contacts = contacts });
-                    Engine.Send(b.gameObject, "OnCollisionStay2D", new Collision2D { transform = a.transform, contacts = contacts });
+                    Engine.Send(a.gameObject.comps.OfType<MonoBehaviour>(), "OnCollisionStay2D", new Collision2D { transform = b.transform, contacts = contacts });
+                    Engine.Send(b.gameObject.comps.OfType<MonoBehaviour>(), "OnCollisionStay2D", new Collision2D { transform = a.transform, contacts = contacts });
                 }
         }
     }
