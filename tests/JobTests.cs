@@ -168,6 +168,18 @@ public class JobTests
     public void Fight_AnAreaStrikeHitsEveryFoeInRangeAndPushesThemBack()
     {
         Arena();
+        // a band brute that saw a foe within 5 leaves the war when the foe goes while the band is steered
+        Vector2 at = AutoCamera.Center + new Vector2(0, -20);
+        scene.Creator.CreateGroup(scene.Creator.EnemyPrefabs, new[] { 0, 0, 1 }, at, 0, true);
+        Enemy brute = Object.FindObjectsOfType<Enemy>().Last();
+        Enemy gone = Group(at + new Vector2(0, 4), 1)[0];
+        Play("wait 1", "press 300 300", "move 400 300", "wait 2");
+        gone.rigid.position += new Vector2(0, 30);
+        Play("wait 1");
+        Assert.False(brute.InWar);
+        Object.Destroy(brute.gameObject);
+        Object.Destroy(gone.gameObject);
+        Play("release", "wait 1");
         Enemy[] band = Units(true);
         Enemy boss = Group(AutoCamera.Center, 0, 0, 0, 0, 1)[0];
         Play("wait 1");

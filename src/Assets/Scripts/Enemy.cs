@@ -275,6 +275,7 @@ public class Enemy : MonoBehaviour
 		if(AttackType==AttackTypeEnum.AoE)
 		{
 			targets=FindAllTargets();
+			target=FindTarget(0);
 		}
 		else
 		{
