@@ -123,6 +123,10 @@ public class JobTests
         Play("start", "wait 1", "press 1250 300", "move 1270 200", "wait 20");
         Assert.Equal(Vector2.zero, scene.Joystick.Direction);
         Assert.False(scene.Joystick.JoyBG.activeInHierarchy);
+        // but a drag that is let go there ends
+        Play("release", "press 300 300", "move 400 300", "wait 1", "move 1270 300", "wait 1", "release");
+        Assert.Equal(Vector2.zero, scene.Joystick.Direction);
+        Assert.False(scene.Joystick.JoyBG.activeInHierarchy);
     }
 
     [Fact]

@@ -77,7 +77,7 @@ public class Joy2 : MonoBehaviour
         }
 
         Vector3 pos = Input.mousePosition;
-        if (pos.x > Screen.width * 0.9375f)
+        if (pos.x > Screen.width * 0.9375f && !Input.GetButtonUp("Fire1"))
         {
             return;
         }
