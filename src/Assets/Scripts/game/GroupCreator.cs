@@ -277,54 +277,54 @@ public class GroupCreator : MonoBehaviour
 
             while (EnemyCount < 100)
             {
-                int A;
-                int B;
-                int C;
-                int D;
-                int F;
-                int G;
+                int Footmen;
+                int Knights;
+                int Brutes;
+                int Warlocks;
+                int Bosses;
+                int Mages;
 
-                A = Mathf.RoundToInt(Random.Range(Mathf.Clamp(PlayerPower * 0.7f, 2, 300), Mathf.Clamp(PlayerPower * 2, 5, 900000)));
+                Footmen = Mathf.RoundToInt(Random.Range(Mathf.Clamp(PlayerPower * 0.7f, 2, 300), Mathf.Clamp(PlayerPower * 2, 5, 900000)));
 
-                F = Mathf.Clamp(A / 90, 0, 2);
-                F = Random.Range(0, F + 1);
-                if (BossCount + F > 3)
+                Bosses = Mathf.Clamp(Footmen / 90, 0, 2);
+                Bosses = Random.Range(0, Bosses + 1);
+                if (BossCount + Bosses > 3)
                 {
-                    F = 0;
+                    Bosses = 0;
                 }
-                A -= F * 90;
+                Footmen -= Bosses * 90;
 
-                C = Mathf.Clamp(A / 30, 0, 30);
-                C = Random.Range(0, C + 1);
-                A -= C * 30;
-                D = Mathf.Clamp(Random.Range(0, C + 1), 0, 2);
-                C -= D;
+                Brutes = Mathf.Clamp(Footmen / 30, 0, 30);
+                Brutes = Random.Range(0, Brutes + 1);
+                Footmen -= Brutes * 30;
+                Warlocks = Mathf.Clamp(Random.Range(0, Brutes + 1), 0, 2);
+                Brutes -= Warlocks;
 
-                B = Mathf.Clamp(A / 10, 0, 30);
-                B = Random.Range(A / 20, B + 1);
-                A -= B * 10;
-                G = Mathf.Clamp(Random.Range(0, B + 1), 0, 2);
-                B -= G;
+                Knights = Mathf.Clamp(Footmen / 10, 0, 30);
+                Knights = Random.Range(Footmen / 20, Knights + 1);
+                Footmen -= Knights * 10;
+                Mages = Mathf.Clamp(Random.Range(0, Knights + 1), 0, 2);
+                Knights -= Mages;
 
-                if (F > 0)
+                if (Bosses > 0)
                 {
-                    C = B = D = G = A = 0;
+                    Brutes = Knights = Warlocks = Mages = Footmen = 0;
                 }
 
-                A = Mathf.Clamp(A, 2, 20);
+                Footmen = Mathf.Clamp(Footmen, 2, 20);
 
-                float Radius = Mathf.Sqrt(A + B + C);
+                float Radius = Mathf.Sqrt(Footmen + Knights + Brutes);
                 CreateGroup(EnemyPrefabs, new int[] {
-                    A,
-                    B,
-                    C,
-                    G,
-                    F,
-                    D
+                    Footmen,
+                    Knights,
+                    Brutes,
+                    Mages,
+                    Bosses,
+                    Warlocks
                 },
                 FindPoint(Radius), Radius);
-                EnemyCount += A + B + C + D + F + G;
-                BossCount += F;
+                EnemyCount += Footmen + Knights + Brutes + Warlocks + Bosses + Mages;
+                BossCount += Bosses;
             }
             yield return new WaitForSeconds(15);
         }
