@@ -167,8 +167,8 @@ public class GroupCreator : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            AndroidJavaClass playerClass = new AndroidJavaClass("com.example.ucpaysdk.PayManager");
-            playerClass.CallStatic("Exit");
+            AndroidJavaClass payClass = new AndroidJavaClass("com.example.ucpaysdk.PayManager");
+            payClass.CallStatic("Exit");
         }
     }
 
@@ -382,7 +382,7 @@ public class GroupCreator : MonoBehaviour
     public static void ShowCPAD()
     {
         Debug.LogError("----ShowCPAD----");
-        AndroidJavaClass playerClass = new AndroidJavaClass("com.example.ucad.ADManager");
-        playerClass.CallStatic("ShowInsert");
+        AndroidJavaClass adClass = new AndroidJavaClass("com.example.ucad.ADManager");
+        adClass.CallStatic("ShowInsert");
     }
 }
