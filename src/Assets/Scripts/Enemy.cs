@@ -335,10 +335,10 @@ public class Enemy : MonoBehaviour
 		}
 		if(AttackType==AttackTypeEnum.Range)
 		{
-			Enemy wailingEnemy=CheckInWar();
-			if(wailingEnemy!=null && wailingEnemy.Player!=Player)
+			Enemy warringEnemy=CheckInWar();
+			if(warringEnemy!=null && warringEnemy.Player!=Player)
 			{
-				Vector2 enemyPosition=FindPlayerCenter(wailingEnemy.MyGroup);
+				Vector2 enemyPosition=FindPlayerCenter(warringEnemy.MyGroup);
 				if(enemyPosition!=Vector2.zero)
 				{
 					lookAt=(enemyPosition-position);
