@@ -350,14 +350,14 @@ public class GroupCreator : MonoBehaviour
     }
     Vector2 FindPoint(float Radius)
     {
-        Vector3 point = (Vector3)(Random.insideUnitCircle * 40);
+        Vector3 point = Random.insideUnitCircle * 40;
         for (int i = 0; i < 100; i++)
         {
             if (!CheckViwed(point, Radius))
             {
                 break;
             }
-            point = (Vector3)(Random.insideUnitCircle * 40);
+            point = Random.insideUnitCircle * 40;
         }
         return point;
     }
@@ -375,7 +375,7 @@ public class GroupCreator : MonoBehaviour
     private Enemy CreateEnemy(GameObject prefab, Vector2 position)
     {
         GameObject e = Instantiate(prefab);
-        e.transform.position = (Vector3)position;
+        e.transform.position = position;
         return e.GetComponent<Enemy>();
     }
 
